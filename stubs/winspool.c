@@ -109,10 +109,12 @@ int EndDocPrinter(void *handle)
 {
     printer *p = handle;
     char *argv[] = {"lp", "-d", p->name, "-o", "raw", "-t", p->doc ? p->doc : "", p->path, NULL};
-    int ok = p->job != NULL && fclose(p->job) == 0 && run(argv);
-    if (p->job)
+    int ok = 0;
+    if (p->job) {
+        ok = fclose(p->job) == 0 && run(argv);
         unlink(p->path);
-    p->job = NULL;
+        p->job = NULL;
+    }
     if (!ok)
         errno = ERROR_GEN_FAILURE;
     return ok;
