@@ -274,10 +274,10 @@ namespace DrvSBPL_C
 
         private void LabelPrintSource()
         {
+            IntPtr hPrn;//ハンドル
+            hPrn = IntPtr.Zero;
             try
             {
-                IntPtr hPrn;//ハンドル
-                hPrn = IntPtr.Zero;
                 string errMsg;
                 string strjob = string.Empty;
 
@@ -367,7 +367,12 @@ namespace DrvSBPL_C
             catch (Exception exp)
             {
                 // Any exception, such as a missing or locked logo file, is shown instead of
-                // crashing; SatoClose is then skipped.
+                // crashing; a printer opened before it is closed first.
+                string closeMsg = string.Empty;
+                if (hPrn != IntPtr.Zero)
+                {
+                    Print.SatoClose(hPrn, ref closeMsg);
+                }
                 MessageBox.Show(exp.Message, "ラベル発行", MessageBoxButtons.OK);
             }
         }
