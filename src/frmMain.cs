@@ -443,20 +443,20 @@ namespace DrvSBPL_C
                 strChar = strSiftJis.Substring(i, 1);
 
                 // 文字をバイト配列に変換
-                byte[] dns_bytes = sjis.GetBytes(strChar);
+                byte[] sjisBytes = sjis.GetBytes(strChar);
 
                 // バイト配列を16進数の文字列(各2桁)に変換
-                strBuff = BitConverter.ToString(dns_bytes);
+                strBuff = BitConverter.ToString(sjisBytes);
                 // Stops at the first half-width space, so anything after it is dropped from the
                 // result.
                 if (strBuff == "20")
                     break;
 
                 // JIS変換
-                intFirst = dns_bytes[0];
+                intFirst = sjisBytes[0];
                 // Assumes a two-byte Shift_JIS character; a single-byte character has no second
                 // element and throws here.
-                intLast = dns_bytes[1];
+                intLast = sjisBytes[1];
                 if (intFirst >= 0xE0)
                     intFirst = intFirst - 64;
                 // Worked example: lead byte 0x88 becomes (136-129)*2+33 = 47 before the trail-byte
